@@ -11,9 +11,23 @@ namespace BraviMex.Tests
     /// </summary>
     public class ProgramTests
     {
-        private static void RunProgram( params string[] args )
+        /// <summary>
+        /// Starts the program through its entry point and returns what it printed.
+        /// </summary>
+        private static string RunProgram( params string[] args )
         {
-            typeof( InformationExtractor ).Assembly.EntryPoint.Invoke( null, new object[] { args } );
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut( output );
+            try
+            {
+                typeof( InformationExtractor ).Assembly.EntryPoint.Invoke( null, new object[] { args } );
+            }
+            finally
+            {
+                Console.SetOut( console );
+            }
+            return output.ToString();
         }
 
         private static string[] Names( XElement parent )
@@ -25,19 +39,9 @@ namespace BraviMex.Tests
         public void WritesTheHardwareFileToTheGivenPath()
         {
             string path = Path.Combine( Path.GetTempPath(), Guid.NewGuid() + ".dat" );
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut( output );
-            try
-            {
-                RunProgram( path );
-            }
-            finally
-            {
-                Console.SetOut( console );
-            }
+            string output = RunProgram( path );
 
-            Assert.Contains( "Output File: " + path + Environment.NewLine, output.ToString() );
+            Assert.Contains( "Output File: " + path + Environment.NewLine, output );
             XElement information = XDocument.Load( path ).Root.Element( "INFORMATION" );
             Assert.Equal( "LICENSE", information.Parent.Name.LocalName );
             Assert.Equal( new[] { "SYSTEM", "CPU", "NETWORK" }, Names( information ) );
@@ -56,16 +60,13 @@ namespace BraviMex.Tests
         {
             string folder = Directory.CreateTempSubdirectory().FullName;
             string workingFolder = Directory.GetCurrentDirectory();
-            TextWriter console = Console.Out;
             Directory.SetCurrentDirectory( folder );
-            Console.SetOut( new StringWriter() );
             try
             {
                 RunProgram();
             }
             finally
             {
-                Console.SetOut( console );
                 Directory.SetCurrentDirectory( workingFolder );
             }
 
