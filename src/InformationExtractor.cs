@@ -38,7 +38,7 @@ namespace BraviMex
 
                     foreach( KeyValuePair<string, object> entry2 in entry.Value )
                     {
-                        writer.WriteElementString( entry2.Key, entry2.Value.ToString() );
+                        writer.WriteElementString( entry2.Key, entry2.Value?.ToString() );
                     }
                 }
 

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -84,6 +86,22 @@ namespace BraviMex.Tests
             extractor.MakeXMLFile( path );
 
             Assert.Equal( new[] { "SYSTEM", "CPU", "NETWORK" }, Names( XDocument.Load( path ).Root.Element( "INFORMATION" ) ) );
+            File.Delete( path );
+        }
+
+        [Fact]
+        public void WritesAnEmptyElementForAValueThatIsMissing()
+        {
+            // As on a machine with no IP-enabled network adapter, where the query leaves the value null.
+            string path = Path.Combine( Path.GetTempPath(), Guid.NewGuid() + ".dat" );
+            var extractor = new InformationExtractor();
+            extractor.ExtractInformation();
+            var groups = (IDictionary<string, IDictionary<string, object>>)typeof( InformationExtractor )
+                .GetField( "_extractedInformation", BindingFlags.NonPublic | BindingFlags.Instance ).GetValue( extractor );
+            groups["NETWORK"]["MacAddress"] = null;
+            extractor.MakeXMLFile( path );
+
+            Assert.Equal( "", XDocument.Load( path ).Root.Element( "INFORMATION" ).Element( "NETWORK" ).Element( "MacAddress" ).Value );
             File.Delete( path );
         }
     }
