@@ -15,7 +15,7 @@ namespace BraviMex
         public void MakeXMLFile( string outputFileName )
         {
             // The first group element is opened under this name before the loop, so a new element
-            // is started only when an entry's key differs from it.
+            // is started only when a group's key differs from it.
             string groupName = "SYSTEM";
 
             using( XmlWriter writer = XmlWriter.Create( outputFileName ) )
@@ -26,19 +26,19 @@ namespace BraviMex
                 writer.WriteStartElement( "INFORMATION" );
                 writer.WriteStartElement( groupName );
 
-                foreach( KeyValuePair<string, IDictionary<string, object>> entry in _extractedInformation )
+                foreach( KeyValuePair<string, IDictionary<string, object>> group in _extractedInformation )
                 {
-                    if( groupName != entry.Key )
+                    if( groupName != group.Key )
                     {
                         writer.WriteEndElement();
 
-                        groupName = entry.Key;
+                        groupName = group.Key;
                         writer.WriteStartElement( groupName );
                     }
 
-                    foreach( KeyValuePair<string, object> entry2 in entry.Value )
+                    foreach( KeyValuePair<string, object> property in group.Value )
                     {
-                        writer.WriteElementString( entry2.Key, entry2.Value?.ToString() );
+                        writer.WriteElementString( property.Key, property.Value?.ToString() );
                     }
                 }
 
